@@ -426,19 +426,20 @@ namespace GCSDK {								//名前空間①
 
                     m_ntstream = m_tcpclient.GetStream();				//接続先とのストリームを取得
                     Byte[] ByteGetData = new byte[30];					//バイト型の配列の参照渡し
+                    int readlen;
 
                     //データがある間ストリームからByteGetDataに読み込む
 					do {
 						// Each Read fills the same 30-byte buffer from offset 0, so the text
-						// checked below covers at most 30 bytes, and all 30 are decoded.
-						m_ntstream.Read(ByteGetData, 0, ByteGetData.Length);
+						// checked below is what the last Read gave, at most 30 bytes.
+						readlen = m_ntstream.Read(ByteGetData, 0, ByteGetData.Length);
 					}while(m_ntstream.DataAvailable);			//処理継続
 
                     rdate = System.DateTime.Now;						//現在時刻を取得
 
                     rdatestr = rdate.ToString("F",						//変数rdatestrに指定文字列（日付）参照渡し
                         DateTimeFormatInfo.InvariantInfo);
-					String strGetData = Encoding.ASCII.GetString(ByteGetData);
+					String strGetData = Encoding.ASCII.GetString(ByteGetData, 0, readlen);
 
                     if (strGetData.IndexOf("RLS", 0) != -1 ||				//受信データに"RLS"部分文字列が含まれているか判定
 						strGetData.IndexOf("PIE", 0) != -1) {				//または"PIE"部分文字列が含まれているか判定
