@@ -70,9 +70,8 @@ namespace GCSDK.Tests {
             PumpUntil(() => Shown.Contains("E101"));
             Stop();
 
-            String line = LoggedLines().Single();
-            Assert.Matches(@"^\[\w+, \d\d \w+ \d{4} \d\d:\d\d:\d\d\]:E101$", line);
-            Assert.StartsWith("Event Code Get Start\r\n" + line + "\r\n", Shown);
+            Assert.Equal(new[] { "E101" }, LoggedCodes());
+            Assert.StartsWith("Event Code Get Start\r\n" + LoggedLines()[0] + "\r\n", Shown);
         }
 
         [Fact]
