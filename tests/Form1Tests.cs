@@ -22,7 +22,7 @@ namespace GCSDK.Tests {
     /// </summary>
     public class Form1Tests : IDisposable {
         private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-        private static readonly string[] Inputs =
+        private static readonly String[] Inputs =
             { "b_gcstart", "t_addr1", "t_addr2", "t_addr3", "t_addr4", "Tb_Port", "Cb_Protocol", "chkViewAll" };
 
         private readonly Form1 form = new Form1();
