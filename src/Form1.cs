@@ -71,8 +71,8 @@ namespace GCSDK {								//名前空間①
         private void b_gcstart_Click(object sender, System.EventArgs e)	//受信開始ボタン(GET_START)押下時の処理
         {																//IPのチェック
             #region
-            // Empty fields are rejected before any parsing, so the conversions below only see
-            // digit strings.
+            // CheckIPaddr rejects a field that is empty or not a number from 0 to 255, so the
+            // conversions below do not fail.
             if (!CheckIPaddr()) {
                 MessageBox.Show("IP Address incorrect");
                 return;
@@ -99,9 +99,10 @@ namespace GCSDK {								//名前空間①
                 Cb_Protocol.Enabled = false;							//プロトコルを選択出来ない状態にする
                 chkViewAll.Enabled = false;								//ViewAllを選択出来ない状態にする
                 
-                //文字列"t_addr1"に文字列"."、"t_addr2"に文字列"."、"t_addr3"に文字列"."、"t_addr4"を足し
+                //t_addr1～t_addr4の数値を"."で区切って足し
                 //その値を変数m_destipに参照渡し
-                m_destip = t_addr1.Text + "." + t_addr2.Text + "." + t_addr3.Text + "." + t_addr4.Text;
+                // Each field goes through int.Parse, so a leading zero such as "010" stays decimal.
+                m_destip = int.Parse(t_addr1.Text) + "." + int.Parse(t_addr2.Text) + "." + int.Parse(t_addr3.Text) + "." + int.Parse(t_addr4.Text);
 
                 //与えられたIP文字列表記を IPAddress のインスタンスに変換
                 ipaddr = IPAddress.Parse(m_destip);
@@ -122,9 +123,16 @@ namespace GCSDK {								//名前空間①
                 System.Text.Encoding.ASCII.GetBytes(data);				//ENODING.ASCII.GetBytesメソッドにアスキーの文字列"ConnectText"渡しパケットデータ表現としてsendBytesに参照渡し
 
                 //IP Ping送信
-                if (ping.Send(ipaddr, 1000, sendBytes).Status != IPStatus.Success) {//pingを送信し応答を確認(タイムアウト1000ms)
-                    // A failed or timed-out ping (1000 ms) undoes the locking above so the user
-                    // can correct the address.
+                IPStatus status;
+                try {
+                    status = ping.Send(ipaddr, 1000, sendBytes).Status;	//pingを送信し応答を確認(タイムアウト1000ms)
+                } catch (Exception) {
+                    // Without a network Send throws instead of answering; that counts as no reply.
+                    status = IPStatus.Unknown;
+                }
+                if (status != IPStatus.Success) {
+                    // A failed, timed-out (1000 ms) or impossible ping undoes the locking above so
+                    // the user can correct the address.
                     MessageBox.Show("Can't find Target Machine", "Error");//メッセージボックスのエラーを表示
                     //以下確認が取れなかった場合GetStartボタンを押下出来る状態にする
                     b_gcstart.Enabled = true;
@@ -146,10 +154,10 @@ namespace GCSDK {								//名前空間①
             dialog = new SaveFileDialog();
             dialog.AddExtension = true;				//拡張子がないときに付け足すかどうかの設定
             dialog.Filter = "Log File (*.log)|*.log";//Filterによってダイアログボックスに表示されるファイルの種類とそのファイル
-            dialog.InitialDirectory = Application.ExecutablePath;//ダイアログボックスを表示をするディレクトリ
+            dialog.InitialDirectory = Application.StartupPath;//ダイアログボックスを表示をするディレクトリ
             if (dialog.ShowDialog() == DialogResult.OK) {			//Dialog.showDialogメソッドでダイアログボックスを表示し、その結果がOKか判断
                 // Append mode requires FileAccess.Write; an existing log is extended, not
-                // truncated. The worker's StreamWriter wraps this stream and closes it.
+                // truncated. The worker closes it, or Stop does once the worker has ended.
                 m_fstream =
                 new FileStream(dialog.FileName, FileMode.Append, FileAccess.Write);//選択したファイルを追記モードで開く
             }
@@ -241,6 +249,11 @@ namespace GCSDK {								//名前空間①
                     m_th = null;
                 }
             }
+            // Abort can land before the worker's handlers close the log, so it is closed here too.
+            if (m_fstream != null) {
+                m_fstream.Close();
+                m_fstream = null;
+            }
 
             //テキスト入力欄に文字列を出力
             TextOut("Event Code Get Stop");
@@ -293,6 +306,8 @@ namespace GCSDK {								//名前空間①
                 m_udpclient = new UdpClient(m_rport);
             } catch (SocketException e1) {
                 if (m_udpclient != null) m_udpclient.Close();
+                m_fstream.Close();
+                m_fstream = null;
                 MessageBox.Show("Port error. Change port.");
                 // Invoke runs TextOut on the UI thread, which owns Tb_Generic.
                 this.Invoke(textdelegt, "Get Start Failed. Try Again.");
@@ -394,7 +409,7 @@ namespace GCSDK {								//名前空間①
         {
 			String rdatestr = null;										//時間を参照渡しする変数の宣言と初期化
 
-            // Created before the listener starts, so the catch handlers below can close it.
+            // Created before the listener starts, so every catch handler below closes it.
             m_stwriter = new StreamWriter(m_fstream, Encoding.ASCII);	//m_stwriterにインスタンスの宣言でm_fstreamの参照渡し
 
    			DateTime rdate;												//時間の宣言
@@ -413,6 +428,8 @@ namespace GCSDK {								//名前空間①
                     MessageBox.Show("Port error. Change port.");
                     this.Invoke(textdelegt, "Get Start Failed. Try Again.");
                 }
+                m_stwriter.Close();
+                m_fstream = null;
                 return;
             }
 
@@ -427,19 +444,20 @@ namespace GCSDK {								//名前空間①
                     m_ntstream = m_tcpclient.GetStream();				//接続先とのストリームを取得
                     Byte[] ByteGetData = new byte[30];					//バイト型の配列の参照渡し
                     int readlen;
+                    String strGetData = "";
 
                     //データがある間ストリームからByteGetDataに読み込む
 					do {
-						// Each Read fills the same 30-byte buffer from offset 0, so the text
-						// checked below is what the last Read gave, at most 30 bytes.
+						// Each Read fills the same 30-byte buffer from offset 0; the bytes it gave
+						// are appended, so the text checked below is the whole message.
 						readlen = m_ntstream.Read(ByteGetData, 0, ByteGetData.Length);
+						strGetData += Encoding.ASCII.GetString(ByteGetData, 0, readlen);
 					}while(m_ntstream.DataAvailable);			//処理継続
 
                     rdate = System.DateTime.Now;						//現在時刻を取得
 
                     rdatestr = rdate.ToString("F",						//変数rdatestrに指定文字列（日付）参照渡し
                         DateTimeFormatInfo.InvariantInfo);
-					String strGetData = Encoding.ASCII.GetString(ByteGetData, 0, readlen);
 
                     if (strGetData.IndexOf("RLS", 0) != -1 ||				//受信データに"RLS"部分文字列が含まれているか判定
 						strGetData.IndexOf("PIE", 0) != -1) {				//または"PIE"部分文字列が含まれているか判定
@@ -493,8 +511,8 @@ namespace GCSDK {								//名前空間①
 		}
 
 		/// <summary>
-		/// Fields hold digits only and at most 3 of them, so each value is 0 to 999; the range test
-		/// catches 256 to 999, such as 300. Negative values cannot occur.
+		/// The key filter passes digits only, but a paste can bring any text of up to 3 characters:
+		/// TryParse rejects what is not a number, and the range test catches the rest, such as 300.
 		/// </summary>
 		private bool CheckIPaddr() {									//IPアドレスの入力値を確認する
 			if (t_addr1.Text == "") {
@@ -521,32 +539,29 @@ namespace GCSDK {								//名前空間①
                 return false;
             }
 
-            int a = Convert.ToInt32(t_addr1.Text);
-            if (0 > a || a > 255) {
+            int a;
+            if (!int.TryParse(t_addr1.Text, out a) || 0 > a || a > 255) {
                 MessageBox.Show("Enter 0-255 @First Address", "Error");
                 t_addr1.Focus();
                 t_addr1.SelectAll();
                 return false;
             }
 
-			a = Convert.ToInt32(t_addr2.Text);
-			if (0 > a || a > 255) {
+			if (!int.TryParse(t_addr2.Text, out a) || 0 > a || a > 255) {
 				MessageBox.Show("Enter 0-255 @Second Address", "Error");
 				t_addr2.Focus();
                 t_addr2.Focus();
                 return false;
 			}
 
-			a = Convert.ToInt32(t_addr3.Text);
-			if (0 > a || a > 255) {
+			if (!int.TryParse(t_addr3.Text, out a) || 0 > a || a > 255) {
 				MessageBox.Show("Enter 0-255 @Third Address", "Error");
 				t_addr3.Focus();
                 t_addr3.Focus();
                 return false;
 			}
 
-			a = Convert.ToInt32(t_addr4.Text);
-			if (0 > a || a > 255) {
+			if (!int.TryParse(t_addr4.Text, out a) || 0 > a || a > 255) {
 				MessageBox.Show("Enter 0-255 @Forth Address", "Error");
 				t_addr4.Focus();
                 t_addr4.Focus();
@@ -565,7 +580,7 @@ namespace GCSDK {								//名前空間①
 
         /// <summary>
         /// Closes the active socket first so a blocked Receive or Accept returns, then aborts the
-        /// worker and waits for it before the form goes away.
+        /// worker and waits for it before the form goes away; a log the worker left open is closed.
         /// </summary>
         private void FormClose(object sender, FormClosingEventArgs e)	//フォームを閉じる時の処理
         {
@@ -580,12 +595,12 @@ namespace GCSDK {								//名前空間①
                     //TCPの場合
                     if (m_tcpclient != null) {
                         m_tcpclient.Close();
-                    } else {
-                        m_tcplistener.Stop();
                     }
+                    m_tcplistener.Stop();
                 }
                     m_th.Abort();
                     m_th.Join();
+                    if (m_fstream != null) m_fstream.Close();
                }
 		}
         private void t_addr1_TextChanged(object sender, EventArgs e)

@@ -116,11 +116,12 @@ namespace GCSDK.Tests {
             Start("TCP", "127.0.0.1", false);
             SendTcp("RLS 01");
             SendTcp("OTHER 02");
-            SendTcp("PIE 03");
-            PumpUntil(() => Shown.Contains("PIE 03"));
+            SendTcp("PIE 03 and a text that runs past thirty bytes");
+            SendTcp("PIE 04");
+            PumpUntil(() => Shown.Contains("PIE 04"));
             Stop();
 
-            Assert.Equal(new[] { "RLS 01", "PIE 03" }, LoggedCodes());
+            Assert.Equal(new[] { "RLS 01", "PIE 03 and a text that runs past thirty bytes", "PIE 04" }, LoggedCodes());
         }
 
         [Fact]
@@ -143,7 +144,7 @@ namespace GCSDK.Tests {
         }
 
         [Fact]
-        public void GetStart_RejectsEmptyOrOutOfRangeAddressAndPort()
+        public void GetStart_RejectsBadAddressOrPort_AndReadsLeadingZerosAsDecimal()
         {
             SetText("t_addr1", "127");
             SetText("t_addr2", "0");
@@ -160,9 +161,36 @@ namespace GCSDK.Tests {
             Assert.Equal(new[] { "Empty Third Address.", "IP Address incorrect",
                                  "Enter 0-255 @Third Address", "IP Address incorrect",
                                  "Port number incorrect" }, messages);
+
+            // Accepted fields reach the save dialog, which the timer cancels; "010" is decimal.
+            SetText("Tb_Port", port.ToString());
+            SetText("t_addr4", "010");
+            Field<CheckBox>("chkViewAll").Checked = true;
+            Click("b_gcstart");
+            Field<CheckBox>("chkViewAll").Checked = false;
+
+            Assert.Equal(IPAddress.Parse("127.0.0.10"), Field<IPAddress>("ipaddr"));
             Assert.Null(Field<Thread>("m_th"));
             Assert.False(Field<Control>("b_gcstop").Enabled);
             AssertInputsEnabled(true);
+        }
+
+        [Theory]
+        [InlineData("UDP")]
+        [InlineData("TCP")]
+        public void PortInUse_StartFailsAndClosesTheLog(String protocol)
+        {
+            bool udp = protocol == "UDP";
+            using (var holder = new Socket(AddressFamily.InterNetwork, udp ? SocketType.Dgram : SocketType.Stream,
+                                           udp ? ProtocolType.Udp : ProtocolType.Tcp)) {
+                holder.ExclusiveAddressUse = true;
+                holder.Bind(new IPEndPoint(IPAddress.Any, port));
+                Start(protocol, "127.0.0.1", false, "Get Start Failed. Try Again.");
+            }
+
+            Assert.True(worker.Join(5000));
+            Assert.False(log.CanWrite);
+            Assert.Equal(new[] { "Port error. Change port." }, messages);
         }
 
         [Fact]
@@ -201,6 +229,12 @@ namespace GCSDK.Tests {
 
             Assert.False(worker.IsAlive);
             Assert.False(log.CanWrite);
+            if (protocol == "TCP") {
+                // The listener is stopped, so the port can be taken again.
+                var again = new TcpListener(IPAddress.Any, port);
+                again.Start();
+                again.Stop();
+            }
         }
 
         private T Field<T>(String name)
@@ -231,7 +265,7 @@ namespace GCSDK.Tests {
         /// What Get Start does: lock the inputs, then, once the save dialog returns OK, open the log
         /// in append mode and run the protocol's worker on m_th.
         /// </summary>
-        private void Start(String protocol, String target, bool viewAll)
+        private void Start(String protocol, String target, bool viewAll, String started = "Event Code Get Start")
         {
             Field<CheckBox>("chkViewAll").Checked = viewAll;
             Field<ComboBox>("Cb_Protocol").SelectedItem = protocol;
@@ -247,7 +281,7 @@ namespace GCSDK.Tests {
             SetField("m_th", worker);
             worker.Start();
             Field<Control>("b_gcstop").Enabled = true;
-            PumpUntil(() => Shown.EndsWith("Event Code Get Start\r\n"));
+            PumpUntil(() => Shown.EndsWith(started + "\r\n"));
         }
 
         /// <summary>Presses Stop; the worker must have ended and closed the log.</summary>
