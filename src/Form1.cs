@@ -297,7 +297,7 @@ namespace GCSDK {								//名前空間①
             DateTime rdate, pastdate;
 
             pastdate = new DateTime();									//過去の時間の宣言と初期化
-            var LocalEP = new IPEndPoint(IPAddress.Any, 0);				//送信元エンドポイントの宣言と初期化
+            var RemoteEP = new IPEndPoint(IPAddress.Any, 0);				//送信元エンドポイントの宣言と初期化
             ShowTextOut textdelegt = new ShowTextOut(TextOut);
 
             //指定したポートで受信開始
@@ -326,10 +326,10 @@ namespace GCSDK {								//名前空間①
                     Byte[] recbuf = new byte[256];						//受信バッファ
 
                     // Receive blocks until a datagram arrives, returns an array sized to it and
-                    // overwrites LocalEP with the sender's endpoint.
-                    recbuf = m_udpclient.Receive(ref LocalEP);			//データを受信し送信元をLocalEPに格納する
+                    // overwrites RemoteEP with the sender's endpoint.
+                    recbuf = m_udpclient.Receive(ref RemoteEP);			//データを受信し送信元をRemoteEPに格納する
 
-                    String tt = Encoding.ASCII.GetString(recbuf);		//tt変数に参照渡し
+                    String rtext = Encoding.ASCII.GetString(recbuf);		//rtext変数に参照渡し
 
                     rdate = System.DateTime.Now;						//現在時刻を取得
                     // The timestamp is taken when the "GC" datagram arrives. "F" with invariant
@@ -337,11 +337,11 @@ namespace GCSDK {								//名前空間①
                     // user's locale.
                     rdatestr = rdate.ToString("F", DateTimeFormatInfo.InvariantInfo);//変数rdatestrに指定文字列（日付）参照渡し
 
-                    //もし受信したtt変数に"GC"部分文字列が含まれているか判定
-                    if (tt.Contains("GC")) {
+                    //もし受信したrtext変数に"GC"部分文字列が含まれているか判定
+                    if (rtext.Contains("GC")) {
                         // The event code is the datagram after the "GC" one; the address filter
                         // below checks the sender of this second datagram.
-                        recbuf = m_udpclient.Receive(ref LocalEP);
+                        recbuf = m_udpclient.Receive(ref RemoteEP);
 
                         //チェックボックスallがチェックを入れられているか判定
                         if (m_viewall) {
@@ -367,7 +367,7 @@ namespace GCSDK {								//名前空間①
                         } else {
                             // Without ViewAll only the target address is accepted; codes from
                             // other senders are dropped without touching the duplicate state.
-                            if (LocalEP.Address.Equals(ipaddr)) {
+                            if (RemoteEP.Address.Equals(ipaddr)) {
 
                                 rdata = Encoding.ASCII.GetString(recbuf);
                                 
