@@ -298,7 +298,7 @@ namespace GCSDK {								//名前空間①
 
             pastdate = new DateTime();									//過去の時間の宣言と初期化
             var RemoteEP = new IPEndPoint(IPAddress.Any, 0);				//送信元エンドポイントの宣言と初期化
-            ShowTextOut textdelegt = new ShowTextOut(TextOut);
+            ShowTextOut textdelegate = new ShowTextOut(TextOut);
 
             //指定したポートで受信開始
             try {
@@ -310,7 +310,7 @@ namespace GCSDK {								//名前空間①
                 m_fstream = null;
                 MessageBox.Show("Port error. Change port.");
                 // Invoke runs TextOut on the UI thread, which owns Tb_Generic.
-                this.Invoke(textdelegt, "Get Start Failed. Try Again.");
+                this.Invoke(textdelegate, "Get Start Failed. Try Again.");
                 return;
             }
 
@@ -319,7 +319,7 @@ namespace GCSDK {								//名前空間①
                 // The writer wraps m_fstream, so closing it in the handlers below also closes the
                 // log file.
                 m_stwriter = new StreamWriter(m_fstream, Encoding.ASCII);
-                this.Invoke(textdelegt, "Event Code Get Start");		//指定したデリゲートに送り指定したメソッドに渡す
+                this.Invoke(textdelegate, "Event Code Get Start");		//指定したデリゲートに送り指定したメソッドに渡す
 
                 //受信ループ開始(GC受信はGCから始められてると仮定して)
                 while (true) {
@@ -359,7 +359,7 @@ namespace GCSDK {								//名前空間①
                             m_stwriter.WriteLine(rdata);
                             m_stwriter.Flush();
 
-                            this.Invoke(textdelegt,
+                            this.Invoke(textdelegate,
                                 "[" + rdatestr + "]" + ":" + rdata);		//指定したデリゲートに送り指定したメソッドに渡す
 
                             pastdate = rdate;							//rdate変数をpastdate変数に参照渡し
@@ -380,7 +380,7 @@ namespace GCSDK {								//名前空間①
                                 m_stwriter.WriteLine(rdata);
                                 m_stwriter.Flush();
 
-                                this.Invoke(textdelegt,
+                                this.Invoke(textdelegate,
                                     "[" + rdatestr + "]" + ":" + rdata);		//指定したデリゲートに送り指定したメソッドに渡す
 
                                 pastdate = rdate;
@@ -414,7 +414,7 @@ namespace GCSDK {								//名前空間①
 
    			DateTime rdate;												//時間の宣言
 
-            ShowTextOut textdelegt = new ShowTextOut(TextOut);			//デリゲートの宣言
+            ShowTextOut textdelegate = new ShowTextOut(TextOut);			//デリゲートの宣言
 
             //指定したポートで受信開始
             try {
@@ -426,14 +426,14 @@ namespace GCSDK {								//名前空間①
 				// a message.
 				if(e1.SocketErrorCode == SocketError.AddressAlreadyInUse) {
                     MessageBox.Show("Port error. Change port.");
-                    this.Invoke(textdelegt, "Get Start Failed. Try Again.");
+                    this.Invoke(textdelegate, "Get Start Failed. Try Again.");
                 }
                 m_stwriter.Close();
                 m_fstream = null;
                 return;
             }
 
-            this.Invoke(textdelegt, "Event Code Get Start");			//指定したデリゲートに送り指定したメソッドに渡す
+            this.Invoke(textdelegate, "Event Code Get Start");			//指定したデリゲートに送り指定したメソッドに渡す
 
             try {
 				//受信ループ開始
@@ -466,7 +466,7 @@ namespace GCSDK {								//名前空間①
 						m_stwriter.WriteLine(strGetData);
 						m_stwriter.Flush();
 
-						this.Invoke(textdelegt,
+						this.Invoke(textdelegate,
 									"[" + rdatestr + "]" + ":" + strGetData);
 					}
 					// One message per connection; the listener then waits for the next sender.
