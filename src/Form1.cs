@@ -304,7 +304,7 @@ namespace GCSDK {								//名前空間①
             try {
                 // Binds the port on all local addresses.
                 m_udpclient = new UdpClient(m_rport);
-            } catch (SocketException e1) {
+            } catch (SocketException) {
                 if (m_udpclient != null) m_udpclient.Close();
                 m_fstream.Close();
                 m_fstream = null;
@@ -389,12 +389,12 @@ namespace GCSDK {								//名前空間①
                         }
                     }
                 }
-            } catch (ThreadAbortException e2) {
+            } catch (ThreadAbortException) {
                 // An Abort from Stop or form closing is caught here; other exceptions, such as
                 // Receive on a closed socket, go to the next handler. Both close the log.
                 m_stwriter.Close();
                 m_fstream = null;
-            } catch (Exception e3) {
+            } catch (Exception) {
                 m_stwriter.Close();
                 m_fstream = null;
             }
@@ -473,11 +473,11 @@ namespace GCSDK {								//名前空間①
 					m_tcpclient.Close();
 				}
             }
-			catch(ThreadAbortException e2) {
+			catch(ThreadAbortException) {
 				m_stwriter.Close();
 				m_fstream = null;
 			}
-			catch(Exception exc) {
+			catch(Exception) {
 				m_stwriter.Close();
 				m_fstream = null;
             }
