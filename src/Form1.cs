@@ -323,7 +323,7 @@ namespace GCSDK {								//名前空間①
 
                 //受信ループ開始(GC受信はGCから始められてると仮定して)
                 while (true) {
-                    Byte[] recbuf = new byte[256];						//受信バッファ
+                    Byte[] recbuf;										//受信バッファ
 
                     // Receive blocks until a datagram arrives, returns an array sized to it and
                     // overwrites RemoteEP with the sender's endpoint.
