@@ -605,30 +605,30 @@ namespace GCSDK {								//名前空間①
 		}
         private void t_addr1_TextChanged(object sender, EventArgs e)
         {
-			// Three digits fill MaxLength, so focus moves to the next field; the last field moves
+			// A field filled to MaxLength moves focus to the next field; the last field moves
 			// it to Get Start.
-			if (t_addr1.TextLength == 3) {
+			if (t_addr1.TextLength == t_addr1.MaxLength) {
                 t_addr2.Focus();
             }
 		}
 
 		private void t_addr2_TextChanged(object sender, EventArgs e)
 		{
-			if (t_addr2.TextLength == 3) {
+			if (t_addr2.TextLength == t_addr2.MaxLength) {
 				t_addr3.Focus();
 			}
 		}
 
 		private void t_addr3_TextChanged(object sender, EventArgs e)
 		{
-			if (t_addr3.TextLength == 3) {
+			if (t_addr3.TextLength == t_addr3.MaxLength) {
 				t_addr4.Focus();
 			}
 		}
 
 		private void t_addr4_TextChanged(object sender, EventArgs e)
 		{
-			if (t_addr4.TextLength == 3) {
+			if (t_addr4.TextLength == t_addr4.MaxLength) {
 				b_gcstart.Focus();
 			}
         }
